@@ -18,7 +18,7 @@ namespace EverythingsANail
     /// shared data is swapped for a copy of the tool's, keeping the hammer's durability, quality,
     /// weight and variants.
     /// </summary>
-    internal static class Impersonation
+    internal static partial class Impersonation
     {
         /// <summary>The custom data key holding the tool the player picked for a hammer.</summary>
         public const string ToolKey = "ralletro.EverythingsANail.Tool";

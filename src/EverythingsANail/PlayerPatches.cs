@@ -7,6 +7,7 @@
 using System;
 using HarmonyLib;
 using UnityEngine;
+using ValheimMods.Shared;
 
 namespace EverythingsANail
 {

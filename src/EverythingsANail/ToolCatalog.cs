@@ -54,7 +54,7 @@ namespace EverythingsANail
     }
 
     // Every item in the ObjectDB that the hammer can become, sorted into categories and groups.
-    internal static class ToolCatalog
+    internal static partial class ToolCatalog
     {
         public const string HammerPrefab = "Hammer";
 

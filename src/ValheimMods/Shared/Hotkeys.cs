@@ -18,6 +18,7 @@ internal static class Hotkeys
         KeyCode.LeftControl, KeyCode.RightControl,
         KeyCode.LeftShift, KeyCode.RightShift,
         KeyCode.LeftAlt, KeyCode.RightAlt,
+        KeyCode.LeftCommand, KeyCode.RightCommand,
     };
 
     public static bool Pressed(ConfigEntry<KeyboardShortcut> entry)
