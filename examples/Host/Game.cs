@@ -28,8 +28,15 @@ public sealed class Game
         new GameObject("Hud").AddComponent<Hud>();
         new GameObject("MessageHud").AddComponent<MessageHud>();
         new GameObject("Console").AddComponent<global::Console>();
-        Player = Player.m_localPlayer = new GameObject("Player").AddComponent<Player>();
+        NewPlayer();
         Frame();
+    }
+
+    // A new local player, carrying nothing and having owned nothing.
+    public void NewPlayer()
+    {
+        if (Player) UnityEngine.Object.Destroy(Player.gameObject);
+        Player = Player.m_localPlayer = new GameObject("Player").AddComponent<Player>();
     }
 
     public void Frame() => FrameLoop.RunFrame();

@@ -3,6 +3,7 @@
 // one at a time.
 using System;
 using System.IO;
+using System.Linq;
 using Host;
 using Xunit;
 
@@ -16,14 +17,29 @@ internal static class World
     {
         string folder = Path.Combine(Path.GetTempPath(), "nail-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(folder, true);
         var game = new Game();
         string log = Output(() => game.Start(folder));
         return (game, folder, log);
     });
 
     public static Game Game => s_started.Value.Game;
+    public static Player Player => Game.Player;
     public static string StartLog => s_started.Value.Log;
     public static string ConfigFile => Path.Combine(s_started.Value.Folder, "BepInEx", "config", "ralletro.EverythingsANail.cfg");
+
+    // A new player with nothing, no radial open, and the settings at their defaults.
+    public static Game Fresh()
+    {
+        Game.NewPlayer();
+        Hud.instance!.m_radialMenu.Close();
+        Settings.Categories.Value = (ToolCategories)Settings.Categories.DefaultValue;
+        Settings.OnlyAllow.Value = Settings.Exclude.Value = Settings.OtherHammers.Value = "";
+        return Game;
+    }
+
+    // The first carried item made from that prefab.
+    public static ItemDrop.ItemData Item(string prefab) => Player.GetInventory().GetAllItems().First(item => item.m_dropPrefab!.name == prefab);
 
     // What the action printed.
     public static string Output(Action action)
