@@ -22,14 +22,39 @@ public sealed class Game
 
     public void Start(string folder)
     {
-        Paths.ConfigPath = Path.Combine(folder, "BepInEx", "config");
-        new GameObject("ObjectDB").AddComponent<ObjectDB>();
-        Chainloader.Load(Assembly.Load("EverythingsANail"));
+        Load(folder);
         new GameObject("Hud").AddComponent<Hud>();
         new GameObject("MessageHud").AddComponent<MessageHud>();
         new GameObject("Console").AddComponent<global::Console>();
         NewPlayer();
         Frame();
+    }
+
+    // A dedicated server: no player, no HUD; it listens on 127.0.0.1:port.
+    public void StartServer(string folder, int port)
+    {
+        Load(folder);
+        new GameObject("Console").AddComponent<global::Console>();
+        Print("Server listening on 127.0.0.1:" + new GameObject("ZNet").AddComponent<ZNet>().StartServer(port));
+    }
+
+    // The player's session joins the server on 127.0.0.1:port, and the world loads for a moment.
+    public void Connect(int port)
+    {
+        ZNet net = new GameObject("ZNet").AddComponent<ZNet>();
+        try { net.Connect(port); }
+        catch (System.Net.Sockets.SocketException e) { Print(e.Message); }
+        DateTime until = DateTime.UtcNow.AddSeconds(10);
+        while (!net.m_connected && DateTime.UtcNow < until) Wait(0.02);
+        Wait(0.2);
+        Print(net.m_connected ? "Connected to 127.0.0.1:" + port : "No answer from 127.0.0.1:" + port);
+    }
+
+    private static void Load(string folder)
+    {
+        Paths.ConfigPath = Path.Combine(folder, "BepInEx", "config");
+        new GameObject("ObjectDB").AddComponent<ObjectDB>();
+        Chainloader.Load(Assembly.Load("EverythingsANail"));
     }
 
     // A new local player, carrying nothing and having owned nothing.
@@ -58,7 +83,7 @@ public sealed class Game
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return;
         string arg = words.Length > 1 ? words[1] : "";
-        Player.m_inAttack = m_nextInAttack;
+        if (Player) Player.m_inAttack = m_nextInAttack;
         m_nextInAttack = false;
         switch (words[0])
         {
@@ -77,9 +102,10 @@ public sealed class Game
             case "build": PrintBuildMenu(); break;
             case "wait": Wait(double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
             case "status": PrintStatus(); break;
+            case "leave": if (ZNet.instance) UnityEngine.Object.Destroy(ZNet.instance!.gameObject); break;
             default: global::Console.instance!.TryRunCommand(line); break;
         }
-        Player.m_inAttack = false;
+        if (Player) Player.m_inAttack = false;
     }
 
     private static RadialBase Radial => Hud.instance!.m_radialMenu;

@@ -1,13 +1,21 @@
 // The host: starts the game's world and the mod loader, then types each line of standard input
 // (a player's word or a console command) until input ends, running frames all the while.
+// --server PORT runs a dedicated server on 127.0.0.1:PORT instead; --connect PORT joins one.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using Host;
 
+int Port(string option) => Array.IndexOf(args, option) is int at and >= 0 ? int.Parse(args[at + 1]) : 0;
+
 var game = new Game();
-game.Start(Directory.GetCurrentDirectory());
+if (Port("--server") is int server and > 0) game.StartServer(Directory.GetCurrentDirectory(), server);
+else
+{
+    game.Start(Directory.GetCurrentDirectory());
+    if (Port("--connect") is int port and > 0) game.Connect(port);
+}
 
 var lines = new BlockingCollection<string>();
 new Thread(() =>

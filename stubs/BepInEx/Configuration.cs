@@ -14,11 +14,14 @@ namespace BepInEx.Configuration
     {
         private readonly BepInPlugin? m_owner;
         private readonly List<ConfigEntryBase> m_entries = new List<ConfigEntryBase>();
+        // The values the file held when it was opened.
+        private readonly Dictionary<(string, string), string> m_read;
 
         public ConfigFile(string configPath, BepInPlugin? owner)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
             m_owner = owner;
+            m_read = File.Exists(ConfigFilePath) ? ReadValues() : new Dictionary<(string, string), string>();
         }
 
         public string ConfigFilePath { get; }
@@ -28,7 +31,7 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var entry = new ConfigEntry<T>(section, key, defaultValue, description);
-            if (File.Exists(ConfigFilePath) && ReadValues().TryGetValue((section, key), out string text)) entry.SetSerializedValue(text);
+            if (m_read.TryGetValue((section, key), out string text)) entry.SetSerializedValue(text);
             m_entries.Add(entry);
             Save();
             return entry;

@@ -42,11 +42,16 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) { }
 
+        // OnDestroy runs on each component destroyed.
         public static void Destroy(Object obj)
         {
-            if (ReferenceEquals(obj, null)) return;
+            if (!obj) return;
             obj.m_destroyed = true;
-            if (obj is GameObject go) foreach (Component c in go.m_components) c.m_destroyed = true;
+            foreach (Component c in obj is GameObject go ? go.m_components : obj is Component one ? new List<Component> { one } : new List<Component>())
+            {
+                c.m_destroyed = true;
+                FrameLoop.Call(c, "OnDestroy");
+            }
         }
     }
 
@@ -144,7 +149,7 @@ namespace UnityEngine
             }
         }
 
-        private static void Call(Component component, string message)
+        internal static void Call(Component component, string message)
         {
             MethodInfo? method = null;
             for (Type? type = component.GetType(); type != null && method == null; type = type.BaseType)
