@@ -20,9 +20,9 @@ public sealed class Game
 
     public Player Player { get; private set; } = null!;
 
-    public void Start(string folder)
+    public void Start(string folder, bool voxheim = false)
     {
-        Load(folder);
+        Load(folder, voxheim);
         new GameObject("Hud").AddComponent<Hud>();
         new GameObject("MessageHud").AddComponent<MessageHud>();
         new GameObject("Console").AddComponent<global::Console>();
@@ -31,9 +31,9 @@ public sealed class Game
     }
 
     // A dedicated server: no player, no HUD; it listens on 127.0.0.1:port.
-    public void StartServer(string folder, int port)
+    public void StartServer(string folder, int port, bool voxheim = false)
     {
-        Load(folder);
+        Load(folder, voxheim);
         new GameObject("Console").AddComponent<global::Console>();
         Print("Server listening on 127.0.0.1:" + new GameObject("ZNet").AddComponent<ZNet>().StartServer(port));
     }
@@ -50,11 +50,12 @@ public sealed class Game
         Print(net.m_connected ? "Connected to 127.0.0.1:" + port : "No answer from 127.0.0.1:" + port);
     }
 
-    private static void Load(string folder)
+    private static void Load(string folder, bool voxheim)
     {
         Paths.ConfigPath = Path.Combine(folder, "BepInEx", "config");
         new GameObject("ObjectDB").AddComponent<ObjectDB>();
-        Chainloader.Load(Assembly.Load("EverythingsANail"));
+        Assembly plugin = Assembly.Load("EverythingsANail");
+        Chainloader.Load(voxheim ? new[] { Assembly.Load("Voxheim"), plugin } : new[] { plugin });
     }
 
     // A new local player, carrying nothing and having owned nothing.
@@ -102,10 +103,27 @@ public sealed class Game
             case "build": PrintBuildMenu(); break;
             case "wait": Wait(double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
             case "status": PrintStatus(); break;
+            case "place": Place(); break;
             case "leave": if (ZNet.instance) UnityEngine.Object.Destroy(ZNet.instance!.gameObject); break;
             default: global::Console.instance!.TryRunCommand(line); break;
         }
         if (Player) Player.m_inAttack = false;
+    }
+
+    // What Voxheim does when the player places terrain with a hoe: the placement's cost comes
+    // from the right item's durability while the cost override runs.
+    private void Place()
+    {
+        if (!Chainloader.PluginInfos.ContainsKey("com.bogey.voxheim") || Player.GetRightItem() is not { } item)
+        {
+            Print("Nothing to place with");
+            return;
+        }
+        Voxheim.Unity.HoeProgression.BeginPlacementCostOverride(Player);
+        float cost = item.m_shared.m_useDurabilityDrain;
+        item.m_durability -= cost;
+        Voxheim.Unity.HoeProgression.EndPlacementCostOverride();
+        Print($"Placed at level {Voxheim.Unity.HoeProgression.GetLevel(Player)}, cost {cost:0.#}");
     }
 
     private static RadialBase Radial => Hud.instance!.m_radialMenu;

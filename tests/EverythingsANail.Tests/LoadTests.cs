@@ -21,7 +21,8 @@ public class LoadTests
         int patchClasses = typeof(Plugin).Assembly.GetTypes().Count(type => type.GetCustomAttributes(typeof(HarmonyPatch), false).Length > 0);
         int patched = Harmony.GetAllPatchedMethods().Count(method => Harmony.GetPatchInfo(method).Owners.Contains("ralletro.EverythingsANail"));
         Assert.Equal(15, patchClasses);
-        Assert.Equal(patchClasses, patched);
+        // Voxheim is loaded too: its level query and the two cost hooks.
+        Assert.Equal(patchClasses + 3, patched);
     }
 
     [Fact]

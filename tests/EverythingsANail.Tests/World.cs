@@ -1,4 +1,4 @@
-// The game as the host starts it, once for every test: the plugin loaded through the stand-in
+// The game as the host starts it with --voxheim, once for every test: the plugins loaded by the stand-in
 // chainloader with its config in a folder of its own. The game's state is static, so tests run
 // one at a time.
 using System;
@@ -19,7 +19,7 @@ internal static class World
         Directory.CreateDirectory(folder);
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(folder, true);
         var game = new Game();
-        string log = Output(() => game.Start(folder));
+        string log = Output(() => game.Start(folder, voxheim: true));
         return (game, folder, log);
     });
 
