@@ -71,7 +71,6 @@ namespace BepInEx
     public sealed class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; } = null!;
-        public BaseUnityPlugin? Instance { get; internal set; }
     }
 }
 
@@ -96,7 +95,7 @@ namespace BepInEx.Bootstrap
             {
                 var host = new GameObject(plugin.Info.Metadata.Name);
                 UnityEngine.Object.DontDestroyOnLoad(host);
-                plugin.Info.Instance = (BaseUnityPlugin)host.AddComponent(plugin.Type);
+                host.AddComponent(plugin.Type);
             }
         }
     }

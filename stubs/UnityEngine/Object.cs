@@ -26,18 +26,12 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        // A copy of the object: for a component, its whole GameObject is copied and the matching
-        // component of the copy is returned. Awake runs on the copies, as it does in Unity.
-        public static T Instantiate<T>(T original) where T : Object
+        // A copy of a component: its whole GameObject is copied and the matching component of the
+        // copy is returned. Awake runs on the copies, as it does in Unity.
+        public static T Instantiate<T>(T original) where T : Component
         {
-            if (original is GameObject go) return (T)(Object)go.Copy();
-            if (original is Component component)
-            {
-                GameObject copy = component.gameObject.Copy();
-                return (T)(Object)copy.m_components[component.gameObject.m_components.IndexOf(component)];
-            }
-            var clone = (T)original.MemberwiseClone();
-            return clone;
+            GameObject copy = original.gameObject.Copy();
+            return (T)copy.m_components[original.gameObject.m_components.IndexOf(original)];
         }
 
         public static void DontDestroyOnLoad(Object target) { }
@@ -59,8 +53,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_components = new List<Component>();
         private bool m_active = true;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) => this.name = name;
 
@@ -101,8 +93,6 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; } = null!;
-
-        public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
 
         internal object MemberwiseCloneComponent() => MemberwiseClone();
     }

@@ -46,7 +46,6 @@ public class Humanoid : Character
         if (previous != null) UnequipItem(previous, false);
         if (left) m_leftItem = item;
         else m_rightItem = item;
-        item.m_equipped = true;
         SetupVisEquipment(m_visEquipment, false);
         return true;
     }
@@ -57,7 +56,6 @@ public class Humanoid : Character
         if (item == null) return;
         if (m_rightItem == item) m_rightItem = null;
         if (m_leftItem == item) m_leftItem = null;
-        item.m_equipped = false;
         SetupVisEquipment(m_visEquipment, false);
     }
 

@@ -69,15 +69,9 @@ public class MessageHud : MonoBehaviour
 
     public enum MessageType { TopLeft = 1, Center = 2 }
 
-    public readonly List<string> m_shown = new List<string>();
-
     private void Awake() => instance = this;
 
-    public void ShowMessage(MessageType type, string text)
-    {
-        m_shown.Add(text);
-        System.Console.WriteLine($"[Message {type}] {text}");
-    }
+    public void ShowMessage(MessageType type, string text) => System.Console.WriteLine($"[Message {type}] {text}");
 }
 
 public class Terminal : MonoBehaviour
@@ -88,13 +82,8 @@ public class Terminal : MonoBehaviour
 
     public class ConsoleEventArgs
     {
-        public ConsoleEventArgs(string line, Terminal context)
-        {
-            Args = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            Context = context;
-        }
+        public ConsoleEventArgs(Terminal context) => Context = context;
 
-        public string[] Args { get; }
         public Terminal Context { get; }
     }
 
@@ -128,7 +117,7 @@ public class Terminal : MonoBehaviour
     {
         string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return;
-        if (s_commands.TryGetValue(words[0].ToLowerInvariant(), out ConsoleCommand command)) command.Action(new ConsoleEventArgs(line, this));
+        if (s_commands.TryGetValue(words[0].ToLowerInvariant(), out ConsoleCommand command)) command.Action(new ConsoleEventArgs(this));
         else AddString("Unknown command " + words[0]);
     }
 
@@ -204,8 +193,6 @@ public static class ZInput
 
     public static void PressButton(string name) => Press(Get(s_buttons, name));
     public static void ReleaseButton(string name) => Release(Get(s_buttons, name));
-    public static void PressKey(KeyCode key) => Press(Get(s_keys, key));
-    public static void ReleaseKey(KeyCode key) => Release(Get(s_keys, key));
 
     public static bool GetButtonDown(string name) => IsDown(Get(s_buttons, name));
     public static bool GetButton(string name) => Get(s_buttons, name).Held;

@@ -17,7 +17,6 @@ public class ItemDrop : MonoBehaviour
         public GameObject? m_dropPrefab;
         public int m_quality = 1;
         public float m_durability = 100f;
-        public bool m_equipped;
         public Dictionary<string, string> m_customData = new Dictionary<string, string>();
 
         // A copy with custom data of its own.
