@@ -43,7 +43,11 @@ public sealed class Game
     {
         ZNet net = new GameObject("ZNet").AddComponent<ZNet>();
         try { net.Connect(port); }
-        catch (System.Net.Sockets.SocketException e) { Print(e.Message); }
+        catch (System.Net.Sockets.SocketException e)
+        {
+            Print(e.Message);
+            return;
+        }
         DateTime until = DateTime.UtcNow.AddSeconds(10);
         while (!net.m_connected && DateTime.UtcNow < until) Wait(0.02);
         Wait(0.2);
