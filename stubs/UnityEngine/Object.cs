@@ -41,7 +41,8 @@ namespace UnityEngine
         {
             if (!obj) return;
             obj.m_destroyed = true;
-            foreach (Component c in obj is GameObject go ? go.m_components : obj is Component one ? new List<Component> { one } : new List<Component>())
+            IEnumerable<Component> components = obj is GameObject go ? go.m_components : obj is Component one ? new[] { one } : Array.Empty<Component>();
+            foreach (Component c in components)
             {
                 c.m_destroyed = true;
                 FrameLoop.Call(c, "OnDestroy");

@@ -186,10 +186,7 @@ public static class ZInput
     private static readonly Dictionary<KeyCode, State> s_keys = new Dictionary<KeyCode, State>();
 
     // The keyboard key each button is bound to, as Localization's $KEY_ tokens show it.
-    public static readonly Dictionary<string, string> m_bindings = new Dictionary<string, string>
-    {
-        { "OpenRadial", "T" }, { "RadialSecondaryInteract", "Mouse 2" }, { "RadialInteract", "Mouse 1" },
-    };
+    public static readonly Dictionary<string, string> m_bindings = new Dictionary<string, string> { { "OpenRadial", "T" } };
 
     public static void PressButton(string name) => Press(Get(s_buttons, name));
     public static void ReleaseButton(string name) => Release(Get(s_buttons, name));

@@ -95,7 +95,8 @@ public class ZNet : MonoBehaviour
 
     private readonly List<ZNetPeer> m_peers = new List<ZNetPeer>();
     private readonly ConcurrentQueue<Action> m_mainThread = new ConcurrentQueue<Action>();
-    private readonly List<IDisposable> m_sockets = new List<IDisposable>();
+    private readonly List<TcpClient> m_sockets = new List<TcpClient>();
+    private TcpListener? m_listener;
     private bool m_isServer;
 
     // True on a client once the server has answered its peer info.
@@ -113,9 +114,8 @@ public class ZNet : MonoBehaviour
     public int StartServer(int port)
     {
         m_isServer = true;
-        var listener = new TcpListener(IPAddress.Loopback, port);
+        var listener = m_listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
-        m_sockets.Add(new Stopper(listener.Stop));
         new Thread(() =>
         {
             try
@@ -167,14 +167,8 @@ public class ZNet : MonoBehaviour
 
     private void OnDestroy()
     {
-        foreach (IDisposable socket in m_sockets) socket.Dispose();
+        m_listener?.Stop();
+        foreach (TcpClient socket in m_sockets) socket.Close();
         if (instance == this) instance = null;
-    }
-
-    private sealed class Stopper : IDisposable
-    {
-        private readonly Action m_stop;
-        public Stopper(Action stop) => m_stop = stop;
-        public void Dispose() => m_stop();
     }
 }
