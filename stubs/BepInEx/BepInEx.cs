@@ -1,6 +1,7 @@
-// Stand-in for the BepInEx mod loader: plugin attributes, the plugin base class, paths, and the
-// chainloader's own work (find the plugin classes of the given assemblies, fill PluginInfos, create
-// each plugin on a GameObject so that Awake runs). Not the real loader.
+// Stand-in for the BepInEx mod loader: plugin attributes, the plugin base class, paths, log sources
+// (console and BepInEx/LogOutput.log), and the chainloader's own work (find the plugin classes of
+// the given assemblies, fill PluginInfos, create each plugin on a GameObject so that Awake runs).
+// Not the real loader.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -113,7 +114,15 @@ namespace BepInEx.Logging
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
 
-        private void Log(string level, object data) => System.Console.WriteLine($"[{level}: {SourceName}] {data}");
+        // Each line goes to the console and, as the loader's does, to LogOutput.log in the BepInEx folder.
+        private void Log(string level, object data)
+        {
+            string line = $"[{level}: {SourceName}] {data}";
+            System.Console.WriteLine(line);
+            string folder = Path.GetDirectoryName(Paths.ConfigPath)!;
+            Directory.CreateDirectory(folder);
+            File.AppendAllText(Path.Combine(folder, "LogOutput.log"), line + Environment.NewLine);
+        }
     }
 
     public static class Logger

@@ -190,6 +190,7 @@ namespace Valheim.UI
             CurrentConfig = back;
             back.InitRadialConfig(this);
             Selected = BackIndex;
+            if (Hud.instance) Hud.instance!.m_radialHints.UpdateRadialHints(this);
         }
     }
 }
