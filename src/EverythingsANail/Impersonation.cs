@@ -104,7 +104,7 @@ namespace EverythingsANail
         private static ItemDrop.ItemData.SharedData GetDisguise(ToolInfo tool, ItemDrop.ItemData hammer)
         {
             // A new ObjectDB means new item data, so forget anything built from the previous set.
-            if (s_disguisesDb != ObjectDB.instance) { s_disguises.Clear(); s_disguisesDb = ObjectDB.instance; }
+            if (s_disguisesDb != ObjectDB.instance) { s_disguises.Clear(); s_toolOf.Clear(); s_disguisesDb = ObjectDB.instance; }
 
             (string, string) key = (hammer.m_dropPrefab!.name, tool.Prefab);
             if (s_disguises.TryGetValue(key, out ItemDrop.ItemData.SharedData disguise)) return disguise;
