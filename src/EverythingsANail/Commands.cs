@@ -33,7 +33,7 @@ namespace EverythingsANail
                           + (rules.OnlyAllow.Count > 0 ? ", only allow " + Rules.FormatList(rules.OnlyAllow) + " (categories ignored)" : "")
                           + (rules.Exclude.Count > 0 ? ", exclude " + Rules.FormatList(rules.Exclude) : "");
             terminal.AddString(filter);
-            terminal.AddString("Hammers: " + Rules.FormatList(new[] { "Hammer" }.Concat(Hammers.Configured))
+            terminal.AddString("Hammers: " + Rules.FormatList(new[] { ToolCatalog.HammerPrefab }.Concat(Hammers.Configured))
                                + (Hammers.Registered.Count > 0 ? ", registered by mods: " + Rules.FormatList(Hammers.Registered) : ""));
 
             // Sorted by category, then by group, with higher ranks first inside a group.

@@ -49,7 +49,7 @@ namespace EverythingsANail
         {
             if (string.IsNullOrWhiteSpace(prefab)) return false;
             // The stock name is matched exactly, including case, unlike the two lists.
-            if (prefab == "Hammer") return true;
+            if (prefab == ToolCatalog.HammerPrefab) return true;
             return Contains(configured, prefab!) || Contains(registered, prefab!);
         }
 

@@ -19,8 +19,8 @@ namespace EverythingsANail
     /// their own, see <see cref="Api.RegisterHammer"/>. In multiplayer the server's rules are sent to
     /// each client.
     /// </summary>
-    [BepInDependency("com.bogey.voxheim", BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInPlugin("ralletro.EverythingsANail", "EverythingsANail", "1.2.0")]
+    [BepInDependency(VoxheimCompat.Guid, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInPlugin(MyPluginInfo.PLUGIN_GUID, MyPluginInfo.PLUGIN_NAME, MyPluginInfo.PLUGIN_VERSION)]
     public class Plugin : BaseUnityPlugin
     {
         /// <summary>
@@ -42,7 +42,7 @@ namespace EverythingsANail
             ConfigSync.Init(Logger);
             Settings.RulesChanged += ToolSwitcher.Revalidate;
 
-            Harmony harmony = new Harmony("ralletro.EverythingsANail");
+            Harmony harmony = new Harmony(MyPluginInfo.PLUGIN_GUID);
             // If patching fails, the compatibility patches and the file watcher are skipped as
             // well.
             if (!SafePatching.PatchAll(harmony, Logger)) return;
