@@ -2,11 +2,6 @@
  * Defines the tool category flags and the plugin's identity constants.
  */
 using System;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using HarmonyLib;
-using ValheimMods.Shared;
 
 namespace EverythingsANail;
 

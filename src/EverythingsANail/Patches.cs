@@ -9,9 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx;
 using HarmonyLib;
-using UnityEngine;
 using ValheimMods.Shared;
 
 namespace EverythingsANail

@@ -6,7 +6,6 @@
  */
 using System;
 using HarmonyLib;
-using UnityEngine;
 using ValheimMods.Shared;
 
 namespace EverythingsANail

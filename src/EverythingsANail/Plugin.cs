@@ -4,7 +4,6 @@
  * flag into a reload one second later on the main thread, and tries again a second after an IO
  * error.
  */
-using System;
 using System.IO;
 using BepInEx;
 using HarmonyLib;

@@ -8,7 +8,6 @@
  */
 using System;
 using BepInEx.Configuration;
-using UnityEngine;
 
 namespace EverythingsANail
 {

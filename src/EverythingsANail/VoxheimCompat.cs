@@ -11,7 +11,6 @@ using System.Reflection;
 using BepInEx.Bootstrap;
 using BepInEx.Logging;
 using HarmonyLib;
-using UnityEngine;
 
 namespace EverythingsANail;
 

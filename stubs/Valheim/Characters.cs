@@ -3,7 +3,6 @@
 // host sets and reads, not the game.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Valheim.UI;

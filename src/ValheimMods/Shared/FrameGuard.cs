@@ -3,9 +3,6 @@
  * full, and on the tenth report disables that Behaviour and tells the player.
  */
 using System;
-using BepInEx;
-using BepInEx.Logging;
-using HarmonyLib;
 using UnityEngine;
 
 namespace ValheimMods.Shared;

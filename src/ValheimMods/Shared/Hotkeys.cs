@@ -5,7 +5,6 @@
  */
 using System.Linq;
 using BepInEx.Configuration;
-using HarmonyLib;
 using UnityEngine;
 
 namespace ValheimMods.Shared;

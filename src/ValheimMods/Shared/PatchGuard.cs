@@ -6,9 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Reflection;
-using BepInEx.Logging;
 
 namespace ValheimMods.Shared;
 

@@ -3,7 +3,6 @@
  * player and the message HUD exist, using one hidden object created on the first Show.
  */
 using System.Collections.Generic;
-using BepInEx;
 using UnityEngine;
 
 namespace ValheimMods.Shared;
