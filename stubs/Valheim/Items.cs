@@ -39,9 +39,9 @@ public class ItemDrop : MonoBehaviour
             return text + $"\nWeight: {item.m_shared.m_weight:0.#}";
         }
 
-        public enum ItemType { None = 0, Material = 1, OneHandedWeapon = 3, Shield = 5, TwoHandedWeapon = 14, Torch = 15, Tool = 19, TwoHandedWeaponLeft = 22 }
+        public enum ItemType { None = 0, OneHandedWeapon = 3, Shield = 5, TwoHandedWeapon = 14, Tool = 19, TwoHandedWeaponLeft = 22 }
 
-        public enum AnimationState { Unarmed = 0, OneHanded = 1, TwoHandedClub = 2, Bow = 3, Shield = 4, Torch = 5, LeftTorch = 6, Atgeir = 7, TwoHandedAxe = 8, FishingRod = 9, Feaster = 16 }
+        public enum AnimationState { OneHanded = 1, TwoHandedAxe = 8, FishingRod = 9, Feaster = 16 }
 
         public class SharedData
         {
@@ -95,7 +95,7 @@ public class HitData
 
 public class Skills
 {
-    public enum SkillType { None = 0, Swords = 1, Knives = 2, Axes = 7, Pickaxes = 12, Farming = 13, Fishing = 104 }
+    public enum SkillType { None = 0, Swords = 1, Knives = 2, Axes = 7, Pickaxes = 12, Fishing = 104 }
 }
 
 public class PieceTable : MonoBehaviour
